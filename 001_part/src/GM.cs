@@ -280,7 +280,7 @@ public class GM : MonoBehaviour
 		DontDestroyOnLoad(this);
 
 		Application.backgroundLoadingPriority = ThreadPriority.High;
-        uTools.logLevel = uTools.LogLevels.UnexpectedOnly;
+        uTools.logLevel = uTools.LogLevels.Errors;
 
 		splitScreenChar.Clear();
 
