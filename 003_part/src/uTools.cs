@@ -104,7 +104,7 @@ public class uTools {
 		return string.Format ("#{0:X2}{1:X2}{2:X2}", r, g, b);
 	}
 
-	public static Color RGB2Color (float r, float g, float b, float a = 1f)
+	public static Color RGB2Color (float r, float g, float b, float a = 255f)
 	{
 		// Inputs are on a 0–255 scale, so 255 maps to 1.
 		return new Color(r/255, g/255, b/255, a/255);
