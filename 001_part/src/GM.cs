@@ -1618,7 +1618,7 @@ public class GM : MonoBehaviour
                 return BadWordResult.RESERVED;
         }
 
-        if (word.Contains("|") || word.Contains("\"") || word.Contains("\\") || word.Contains("\\\\") || word.Contains("/") || word.Contains("*") || word.Contains("'\u007F") || word.Contains("%"))
+        if (word.Contains("|") || word.Contains("\"") || word.Contains("\\") || word.Contains("\\\\") || word.Contains("/") || word.Contains("*") || word.Contains("\u007F") || word.Contains("%"))
             return BadWordResult.PUNCTUATION;
 
         bool check = true;
