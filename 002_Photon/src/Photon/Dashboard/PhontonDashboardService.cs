@@ -344,18 +344,18 @@ namespace Photon.Dashboard
                 var requestResult = this.counterController.TryGetImage(originalPath, context.Request.QueryString, out data, out error);
                 if (requestResult == false)
                 {
+                    context.Response.ContentType = "text/plain";
                     var writer = new StreamWriter(context.Response.OutputStream);
                     writer.Write(error);
                     writer.Flush();
-                    context.Response.ContentType = "text/plain";
 
                     // return 
                     context.Response.Close();
                     return;
                 }
+                context.Response.ContentType = "image/png";
                 context.Response.ContentLength64 = data.Length;
                 context.Response.OutputStream.Write(data, 0, data.Length);
-                context.Response.ContentType = "image/png";
 
                 context.Response.OutputStream.Flush();
                 context.Response.Close();
@@ -369,19 +369,19 @@ namespace Photon.Dashboard
                 var requestResult = this.counterController.GetData(originalPath, context.Request.QueryString, out data, out error);
                 if (requestResult == false)
                 {
+                    context.Response.ContentType = "text/plain";
                     var writer = new StreamWriter(context.Response.OutputStream);
                     writer.Write(error);
                     writer.Flush();
-                    context.Response.ContentType = "text/plain";
 
                     // return 
                     context.Response.Close();
                     return;
                 }
+                context.Response.ContentType = "text/plain";
                 var dataWriter = new StreamWriter(context.Response.OutputStream);
                 dataWriter.Write(data);
                 dataWriter.Flush();
-                context.Response.ContentType = "text/plain";
 
                 // return 
                 context.Response.Close();
