@@ -180,12 +180,12 @@ namespace UnityEngine
             GameObject go = o as GameObject;
             if (go != null)
             {
+                if (go.transform.parent != null)
+                    go.transform.parent.children.Remove(go.transform);
                 foreach (Transform t in go.transform.children.ToArray())
                     DestroyNow(t.gameObject);
                 foreach (Component c in go.components.ToArray())
                     DestroyNow(c);
-                if (go.transform.parent != null)
-                    go.transform.parent.children.Remove(go.transform);
                 objects.Remove(go);
             }
             MonoBehaviour mb = o as MonoBehaviour;
