@@ -13,13 +13,15 @@ public class AdventureManager : MonoBehaviour
     public bool needsSaving;
     public AdventureTools adventureTools = new AdventureTools();
 
-    // False after a reset, so the emptied lists do not overwrite the saved ones.
-    bool loaded;
+    // The types read from their files; a reset empties it, so the emptied lists do not overwrite the saved ones.
+    HashSet<AdventureType> loaded = new HashSet<AdventureType>();
 
     void Awake()
     {
         inst = this;
         DontDestroyOnLoad(this);
+        Load(AdventureType.Map);
+        Load(AdventureType.Shipping);
         Load_InternalAdventures();
         adventureTools.Load();
     }
@@ -34,20 +36,25 @@ public class AdventureManager : MonoBehaviour
         return "adventures_" + type.ToString().ToLower() + ".xml";
     }
 
+    void Load(AdventureType type)
+    {
+        List<Adventure> list = ListOf(type);
+        list.Clear();
+        list.AddRange(DataFile.Load<List<Adventure>>(FileOf(type)));
+        loaded.Add(type);
+    }
+
+    /// <summary>
+    /// Reads the adventures made on this machine.
+    /// </summary>
     public void Load_InternalAdventures()
     {
-        foreach (AdventureType t in new[] { AdventureType.Local, AdventureType.Map, AdventureType.Shipping })
-        {
-            List<Adventure> list = ListOf(t);
-            list.Clear();
-            list.AddRange(DataFile.Load<List<Adventure>>(FileOf(t)));
-        }
-        loaded = true;
+        Load(AdventureType.Local);
     }
 
     public void Save_InternalAdventures(AdventureType type)
     {
-        if (loaded)
+        if (loaded.Contains(type))
             DataFile.Save(FileOf(type), ListOf(type));
     }
 
@@ -59,7 +66,7 @@ public class AdventureManager : MonoBehaviour
         dailyRewardIDs.Clear();
         network_Adventure = null;
         needsSaving = false;
-        loaded = false;
+        loaded.Clear();
     }
 
     /// <summary>

@@ -14,7 +14,8 @@ public class SteamManager : MonoBehaviour
         inst = this;
         DontDestroyOnLoad(this);
 
-        if (!SteamAPI.Init())
+        Initialized = SteamAPI.Init();
+        if (!Initialized)
         {
             errorMessage = "STEAM IS NOT RUNNING. PLEASE START STEAM AND RESTART THE GAME.";
             return;
@@ -22,7 +23,6 @@ public class SteamManager : MonoBehaviour
 
         steamUserID = SteamUser.GetSteamID().ToString();
         isBigPicture = SteamUtils.IsSteamInBigPictureMode();
-        Initialized = true;
     }
 
     /// <summary>

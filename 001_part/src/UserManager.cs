@@ -10,6 +10,7 @@ public class UserManager : MonoBehaviour
     {
         inst = this;
         DontDestroyOnLoad(this);
+        master = slave = null;
     }
 
     static string FileOf(string id)
