@@ -45,6 +45,7 @@ namespace GameHost
             gm.masterUICamera = Add<UICamera>("Camera", ui);
             gm.versionLabel = Add<UILabel>("Version", ui);
             gm.backFader = Add<UISprite>("Back Fader", ui, false);
+            gm.backFader.alpha = 0f;
             gm.allBackBlocker = Add<UISprite>("Back Blocker", ui).gameObject;
             gm.allBackBlocker.GetComponent<UISprite>().alpha = 0f;
             gm.sprocketLogo = Add<UISprite>("Logo 1", ui).gameObject;
@@ -70,6 +71,7 @@ namespace GameHost
             gm.networkMessageLabel = Add<UILabel>("Label", n);
 
             gm.loadingDragonPanel = Add<UIPanel>("Loading Dragon", ui, false);
+            gm.loadingDragonPanel.alpha = 0f;
             gm.loadingDragonRoot = gm.loadingDragonPanel.gameObject;
             Transform d = gm.loadingDragonRoot.transform;
             gm.loadingDragonBack = Add<UISprite>("Back", d);
@@ -84,6 +86,7 @@ namespace GameHost
             gm.loadingDragonHint = Add<UILabel>("Hint", d);
 
             gm.loadingAdventurePanel = Add<UIPanel>("Loading Adventure", ui, false);
+            gm.loadingAdventurePanel.alpha = 0f;
             gm.loadingAdventureRoot = gm.loadingAdventurePanel.gameObject;
             Transform a = gm.loadingAdventureRoot.transform;
             gm.loadingAdventureName = Add<UILabel>("Name", a);
