@@ -16,7 +16,8 @@ public class GameTests
     static string lastRequest = string.Empty, resetReply = "reset ok";
     static int resetStatus = 200;
 
-    // A stand-in web server on this machine; http_proxy points the game's fixed addresses at it.
+    // A stand-in web server on this machine, made the proxy of the game's fixed addresses. Mono reads http_proxy
+    // once per process, maybe before this runs, so the default proxy is set itself rather than the variable.
     static GameTests()
     {
         TcpListener free = new TcpListener(IPAddress.Loopback, 0);
@@ -41,8 +42,7 @@ public class GameTests
                 c.Response.Close();
             }
         }) { IsBackground = true }.Start();
-        Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
-        Environment.SetEnvironmentVariable("no_proxy", "127.0.0.1,localhost");
+        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port, true);
     }
 
     static GM Build(string userID)
