@@ -181,6 +181,7 @@ public class GM : MonoBehaviour
     public GameObject[] messageKBPress;
     #region private globals
     private float panelTimer = 0f;
+    private Coroutine messageTimer;
     #endregion
 
 
@@ -453,10 +454,8 @@ public class GM : MonoBehaviour
             }
             else
             {
-                // The loop runs while the ping is pending or the 8 second timer remains, so it
-                // always lasts at least 8 seconds even if the ping finishes early. It has no upper
-                // bound while waitingForPing stays true.
-                while ((NM.inst.waitingForPing) || (pingWaitTimer > 0f)) // WE GIVE THE GAME UP TO 8 SECONDS TO GET TO PHOTON!!!!
+                // The loop runs while the ping is pending and the 8 second timer remains.
+                while ((NM.inst.waitingForPing) && (pingWaitTimer > 0f)) // WE GIVE THE GAME UP TO 8 SECONDS TO GET TO PHOTON!!!!
                 {
                     pingWaitTimer -= Time.deltaTime;
                     yield return null;
@@ -1070,13 +1069,12 @@ public class GM : MonoBehaviour
         messageKBPress[id].SetActive(false);
         messageControllerPress[id].SetActive(false);
 
-        // StopCoroutine by string only stops coroutines started by string. CloseMessageTimer is
-        // started with an IEnumerator, so earlier timers may keep running.
+        // A new message replaces the running timer.
         if (panelTimer > 0f)
-            StopCoroutine("CloseMessageTimer");
+            StopCoroutine(messageTimer);
 
         if (timer > 0f)
-            StartCoroutine(CloseMessageTimer(timer, id));
+            messageTimer = StartCoroutine(CloseMessageTimer(timer, id));
 
         if (UICampaignLoader.inst != null && UICampaignLoader.inst.open)
         {
@@ -1120,10 +1118,10 @@ public class GM : MonoBehaviour
         messageControllerPress[id].SetActive(type == 0);
 
         if (panelTimer > 0f)
-            StopCoroutine("CloseMessageTimer");
+            StopCoroutine(messageTimer);
 
         if (timer > 0f)
-            StartCoroutine(CloseMessageTimer(timer, id));
+            messageTimer = StartCoroutine(CloseMessageTimer(timer, id));
 
         if (UICampaignLoader.inst != null && UICampaignLoader.inst.open)
         {
@@ -1146,7 +1144,7 @@ public class GM : MonoBehaviour
     public void CloseMessage(int id = 0)
     {
         if (panelTimer > 0f)
-            StopCoroutine("CloseMessageTimer");
+            StopCoroutine(messageTimer);
 
         panelTimer = 0f;
         moveRoots[id].gameObject.SetActive(false);
@@ -1227,15 +1225,15 @@ public class GM : MonoBehaviour
         NM.inst.inTransition = true;
 
 
-        // A second load started during an active one waits here until the first finishes. The
-        // waiting load never sets currentlyLoading itself, so a third concurrent load is not
-        // blocked by the second.
+        // A second load started during an active one waits here until the first finishes, then
+        // holds currentlyLoading itself, so a third load waits for it in turn.
         if (!currentlyLoading)
             currentlyLoading = true;
         else
         {
             while (currentlyLoading)
                 yield return null;
+            currentlyLoading = true;
         }
 
         if (UserManager.master != null)

@@ -64,7 +64,7 @@ public class uTools {
 	{
         if (logLevel >= LogLevels.Warnings)
 		{
-			Debug.Log(string.Format("<color=\"{0}\">{1}</color>", Color2HTML(col), txt));
+			Debug.LogWarning(string.Format("<color=\"{0}\">{1}</color>", Color2HTML(col), txt));
 		}
 	}
 
@@ -72,7 +72,7 @@ public class uTools {
     {
         if (logLevel >= LogLevels.Warnings)
 		{
-			Debug.Log(string.Format("<color=\"#{0}\">{1}</color>", col, txt));
+			Debug.LogWarning(string.Format("<color=\"#{0}\">{1}</color>", col, txt));
 		}
     }
 
@@ -80,7 +80,7 @@ public class uTools {
     {
 		if (logLevel >= LogLevels.Errors)
 		{
-			Debug.Log(string.Format("<color=\"{0}\">{1}</color>", Color2HTML(col), txt));
+			Debug.LogError(string.Format("<color=\"{0}\">{1}</color>", Color2HTML(col), txt));
 		}
     }
 
@@ -88,7 +88,7 @@ public class uTools {
     {
         if (logLevel >= LogLevels.Errors)
 		{
-			Debug.Log(string.Format("<color=\"#{0}\">{1}</color>", col, txt));
+			Debug.LogError(string.Format("<color=\"#{0}\">{1}</color>", col, txt));
 		}
     }
 

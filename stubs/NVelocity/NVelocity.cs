@@ -120,9 +120,15 @@ namespace NVelocity.App
             path = (string)properties["file.resource.loader.path"];
         }
 
+        // A name that leads out of the loader path is not found.
         public Template GetTemplate(string name)
         {
-            return new Template(File.ReadAllText(Path.Combine(path, name)));
+            string file = Path.GetFullPath(Path.Combine(path, name));
+            if (!file.StartsWith(Path.GetFullPath(path) + Path.DirectorySeparatorChar))
+            {
+                throw new FileNotFoundException("Template not found", name);
+            }
+            return new Template(File.ReadAllText(file));
         }
     }
 }

@@ -214,9 +214,9 @@ namespace UnityEngine
             return c;
         }
 
-        // Only coroutines started by name stop this way; StartCoroutine(string) is not provided, so none do.
-        public void StopCoroutine(string methodName)
+        public void StopCoroutine(Coroutine routine)
         {
+            routine.stopped = true;
         }
 
         public void StopAllCoroutines()

@@ -194,6 +194,8 @@ namespace Tests.Dashboard
             Assert.Equal(HttpStatusCode.OK, status);
             service.GetText("/none.css", out status);
             Assert.Equal(HttpStatusCode.NotFound, status);
+            service.GetText("/" + service.Dir + "/PhotonDashboard.exe.config", out status);
+            Assert.Equal(HttpStatusCode.NotFound, status);
         }
 
         [Fact]
@@ -209,6 +211,9 @@ namespace Tests.Dashboard
             Assert.Contains("<img src=\"/Counter/GetImage/page-host/page-app/Memory\"", page);
             Assert.DoesNotContain("$", page);
             service.GetText("/missing.html", out status);
+            Assert.Equal(HttpStatusCode.NotFound, status);
+            File.WriteAllText(Path.Combine(service.Dir, "outside.html"), "outside");
+            service.GetText("/" + service.Dir + "/outside.html", out status);
             Assert.Equal(HttpStatusCode.NotFound, status);
         }
 
@@ -241,8 +246,24 @@ namespace Tests.Dashboard
             Assert.Equal("Template not found - Load", service.GetText("/Counter/GetData/reload-host/reload-app/Load", out _));
             var file = Path.Combine(service.Dir, "GraphTemplates.xml");
             File.WriteAllText(file, File.ReadAllText(file).Replace("</GraphTemplates>",
-                "<Template Name=\"Load\">--start -1h DEF:v={$$Load}:value:AVERAGE LINE1:v#FF0000 PRINT:v:MAX:max=%.0lf</Template></GraphTemplates>"));
+                "<Template Name=\"Load\">--start -1h DEF:v={$$Load}:value:AVERAGE LINE1:v#FF0000 PRINT:v:MAX:max=%.0lf</Template>"
+                + "<Template Name=\"Wide\">--start -1h DEF:v={$$Load}:value:AVERAGE LINE1:v#FF0000" + new StringBuilder().Insert(0, " PRINT:v:LAST:%2000.0lf", 40) + "</Template></GraphTemplates>"));
             Assert.True(DashboardService.WaitFor(() => service.GetText("/Counter/GetData/reload-host/reload-app/Load", out _).StartsWith("max=4")));
+
+            // A template printing more than a pipe holds still draws.
+            service.Get("/Counter/GetImage/reload-host/reload-app/Wide", out _, out var type);
+            Assert.Equal("image/png", type);
+        }
+    }
+
+    public class GraphTemplateTests
+    {
+        [Fact]
+        public void ACounterParameterNamesAFileOfTheAppOnly()
+        {
+            var template = new ExitGames.Counter.Service.Graphs.GraphTemplate("DEF:v={$counter:Cpu}:value:AVERAGE");
+            Assert.Equal("DEF:v=Cpu.rrd:value:AVERAGE", template.GetDashBoardCommand("app", new System.Collections.Specialized.NameValueCollection()));
+            Assert.Equal("DEF:v=Memory.rrd:value:AVERAGE", template.GetDashBoardCommand("app", new System.Collections.Specialized.NameValueCollection { { "counter", "../other/Memory" } }));
         }
     }
 

@@ -311,6 +311,13 @@ public class GameTests
         Frames(2);
         Assert.False(gm.inputBlocker.activeSelf);
 
+        // A timed message shown over a running timer keeps its own time.
+        gm.ShowMessage("FIRST", 0, 0.3f);
+        Frames(2);
+        gm.ShowMessage("SECOND", 0, 1.2f);
+        Assert.False(Engine.RunUntil(() => !gm.moveRoots[0].gameObject.activeSelf, 0.8f));
+        Assert.True(Engine.RunUntil(() => !gm.moveRoots[0].gameObject.activeSelf, 2f));
+
         new GameObject("Cameras").AddComponent<CameraManager>().isSplitscreen = true;
         gm.ShowMessage("P1", 0);
         gm.ShowMessage("P2", 1);
@@ -356,6 +363,21 @@ public class GameTests
         Assert.Equal(level == "_Editor" ? GameState.Editor : GameState.Game, gm.state);
         if (level == "_Adventure")
             Assert.Contains("<level>5</level>", File.ReadAllText(Path.Combine(data, "users", "76561197960287930.xml")));
+    }
+
+    [Fact]
+    public void ALoadAskedForDuringAnotherWaitsAndKeepsItsFade()
+    {
+        GM gm = Started();
+        gm.logoCounter = 4;
+        gm.LoadLevel("_Editor");
+        gm.LoadLevel("_DragonLair");
+        Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "_Editor", 10f));
+        Assert.True(Engine.RunUntil(() => gm.loadingDragonRoot.activeSelf, 5f));
+        gm.CloseMessage();
+        Frames(3);
+        Assert.Equal(1f, gm.backFader.color.a);
+        Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "_DragonLair" && !gm.backFader.gameObject.activeSelf, 10f));
     }
 
     [Fact]
@@ -511,7 +533,7 @@ public class GameTests
         uTools.logLevel = uTools.LogLevels.Off;
         log += Console(() => uTools.LogWarning("off", Color.red));
         uTools.logLevel = uTools.LogLevels.Errors;
-        Assert.Equal("<color=\"#FF0000\">m</color>|<color=\"#00FF00\">w</color>|plain|", log.Replace(Environment.NewLine, "|"));
+        Assert.Equal("<color=\"#FF0000\">m</color>|Warning: <color=\"#00FF00\">w</color>|plain|", log.Replace(Environment.NewLine, "|"));
     }
 
     [Fact]

@@ -65,6 +65,7 @@ namespace Photon.Dashboard
                 if (!InitReceiver())
                 {
                     this.Stop();
+                    return;
                 }
 
                 InitGraphTemplates();
@@ -170,12 +171,22 @@ namespace Photon.Dashboard
 
         private void HttpListenerCallBack(IAsyncResult result)
         {
-            if (this.httpListener == null)
+            var listener = this.httpListener;
+            if (listener == null)
             {
                 return;
             }
 
-            var context = this.httpListener.EndGetContext(result);
+            HttpListenerContext context;
+            try
+            {
+                context = listener.EndGetContext(result);
+            }
+            catch (Exception) when (!listener.IsListening)
+            {
+                // the service stopped while this request was pending
+                return;
+            }
 
             try
             {
@@ -221,10 +232,14 @@ namespace Photon.Dashboard
             catch (Exception e)
             {
                 log.Error(e);
+                context.Response.Abort();
             }
             finally
             {
-                this.httpListener.BeginGetContext(HttpListenerCallBack, null);
+                if (listener.IsListening)
+                {
+                    listener.BeginGetContext(HttpListenerCallBack, null);
+                }
             }
         }
 
@@ -233,8 +248,8 @@ namespace Photon.Dashboard
         {
             try
             {
-                string filePath = Path.Combine(Settings.WebPath, localPath);
-                if (File.Exists(filePath))
+                string filePath = Path.GetFullPath(Path.Combine(Settings.WebPath, localPath));
+                if (filePath.StartsWith(Settings.WebPath + Path.DirectorySeparatorChar) && File.Exists(filePath))
                 {
                     byte[] buffer;
                     using (var file = new FileStream(filePath, FileMode.Open, FileAccess.Read))

@@ -68,9 +68,7 @@ namespace Photon.Dashboard
             string dirpath = RuntimeEnvironment.GetRuntimeDirectory();
 
             processInfo.FileName = Path.Combine(dirpath, "InstallUtil.exe");
-            // The executable name is relative, so InstallUtil looks for it in the current
-            // directory and the install only works when launched from the program's own folder.
-            processInfo.Arguments = "/i PhotonDashboard.exe";
+            processInfo.Arguments = "/i \"" + PathHelper.GetPathFromExecutingAssmbly("PhotonDashboard.exe") + "\"";
             processInfo.CreateNoWindow = true;
             processInfo.UseShellExecute = false;
             Process process = Process.Start(processInfo);
@@ -112,7 +110,7 @@ namespace Photon.Dashboard
             string dirpath = RuntimeEnvironment.GetRuntimeDirectory();
 
             processInfo.FileName = Path.Combine(dirpath, "InstallUtil.exe");
-            processInfo.Arguments = "/u PhotonDashboard.exe";
+            processInfo.Arguments = "/u \"" + PathHelper.GetPathFromExecutingAssmbly("PhotonDashboard.exe") + "\"";
             processInfo.CreateNoWindow = true;
             processInfo.UseShellExecute = false;
             Process process = Process.Start(processInfo);

@@ -44,6 +44,7 @@ namespace Photon.Dashboard
                 string imageUpdateInterval = ConfigurationManager.AppSettings.Get("ImageUpdateInterval");
                 if (!string.IsNullOrEmpty(imageUpdateInterval) && !int.TryParse(imageUpdateInterval, out Settings.imageUpdateInterval))
                 {
+                    Settings.imageUpdateInterval = 30;
                     log.Error($"Failed to parse application setting ImageUpdateInterval. The value {imageUpdateInterval} is not a valid number.");
                 }
 

@@ -17,7 +17,7 @@ namespace Photon.Dashboard.Graphing
             var process = new Process();
             process.StartInfo.FileName = rrdToolPath;
             process.StartInfo.Arguments = arguments;
-            process.StartInfo.EnvironmentVariables["path"] = rrdToolPath;
+            process.StartInfo.EnvironmentVariables["path"] = Path.GetDirectoryName(rrdToolPath);
             if (!string.IsNullOrEmpty(workingDirectory))
             {
                 process.StartInfo.WorkingDirectory = workingDirectory;
@@ -85,11 +85,7 @@ namespace Photon.Dashboard.Graphing
             {
                 using (var process = RrdHelper.CreateRrdProcess(rrdToolPath, arguments, workingDirectory))
                 {
-                    while (!process.HasExited)
-                    {
-                        process.WaitForExit();
-                    }
-
+                    var errorReader = process.StandardError.ReadToEndAsync();
                     MemoryStream memoryStream = new MemoryStream();
                     byte[] buffer = new byte[256];
                     int bytesread;
@@ -97,10 +93,15 @@ namespace Photon.Dashboard.Graphing
                     {
                         bytesread = process.StandardOutput.BaseStream.Read(buffer, 0, 256);
                         memoryStream.Write(buffer, 0, bytesread);
-                    } while (bytesread == 256);
+                    } while (bytesread > 0);
+
+                    while (!process.HasExited)
+                    {
+                        process.WaitForExit();
+                    }
 
                     // get error in string
-                    error = process.StandardError.ReadToEnd();
+                    error = errorReader.Result;
                     data = memoryStream.ToArray();
                     return error == string.Empty;
                 }
@@ -121,13 +122,15 @@ namespace Photon.Dashboard.Graphing
             {
                 using (var process = CreateRrdProcess(rrdToolPath, arguments, workingDirectory))
                 {
+                    var errorReader = process.StandardError.ReadToEndAsync();
+                    process.StandardOutput.ReadToEnd();
                     while (!process.HasExited)
                     {
                         process.WaitForExit();
                     }
 
                     // get error in string
-                    error = process.StandardError.ReadToEnd();
+                    error = errorReader.Result;
                     return error == string.Empty;
                 }
             }

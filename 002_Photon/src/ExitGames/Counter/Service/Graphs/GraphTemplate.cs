@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.IO;
 using System.Text.RegularExpressions;
 
 namespace ExitGames.Counter.Service.Graphs
@@ -117,7 +118,7 @@ namespace ExitGames.Counter.Service.Graphs
 					case ParamterType.Parameter:
 						return Sanitize(parameter[this.name]) ?? this.defaultValue;
 					case ParamterType.CounterParameter:
-						var counter = Sanitize(parameter[this.name]) ?? this.defaultValue;
+						var counter = Path.GetFileName(Sanitize(parameter[this.name]) ?? this.defaultValue);
 						return appId + "_" + counter + ".rrd";
 					case ParamterType.FixedCounter:
 						return appId + "_" + this.name + ".rrd";
@@ -133,7 +134,7 @@ namespace ExitGames.Counter.Service.Graphs
                     case ParamterType.Parameter:
                         return Sanitize(parameter[this.name]) ?? this.defaultValue;
                     case ParamterType.CounterParameter:
-                        var counter = Sanitize(parameter[this.name]) ?? this.defaultValue;
+                        var counter = Path.GetFileName(Sanitize(parameter[this.name]) ?? this.defaultValue);
                         return counter + ".rrd";
                     case ParamterType.FixedCounter:
                         return  this.name + ".rrd";

@@ -67,7 +67,7 @@ namespace ExitGames.Counter.Service.Graphs
                     return null;
                 }
 
-                var templateDictionary = new Dictionary<string, GraphTemplate>();
+                var templateDictionary = new Dictionary<string, GraphTemplate>(StringComparer.InvariantCultureIgnoreCase);
                 for (int i = 0; i < xmlnDoc.DocumentElement.ChildNodes.Count; i++)
                 {
                     var xmlNode = xmlnDoc.DocumentElement.ChildNodes[i];
