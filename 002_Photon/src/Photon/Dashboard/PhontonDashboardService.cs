@@ -232,6 +232,14 @@ namespace Photon.Dashboard
             catch (Exception e)
             {
                 log.Error(e);
+                try
+                {
+                    context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
+                }
+                catch (InvalidOperationException)
+                {
+                    // the reply was already sent or closed
+                }
                 context.Response.Abort();
             }
             finally
