@@ -142,6 +142,7 @@ namespace ExitGames.Counter.Service.Graphs
         private void ReloadFromConfig()
         {
             this.fileWatcher.EnableRaisingEvents = false;
+            string version = this.GetConfigFileVersion();
 
             Dictionary<string, GraphTemplate> newTemplateDictionary = this.TryReadConfigFile();
 
@@ -151,6 +152,18 @@ namespace ExitGames.Counter.Service.Graphs
             }
 
             this.fileWatcher.EnableRaisingEvents = true;
+
+            // a save that went on while events were off raised none, so it is read now
+            if (this.GetConfigFileVersion() != version)
+            {
+                this.ReloadFromConfig();
+            }
+        }
+
+        private string GetConfigFileVersion()
+        {
+            var file = new FileInfo(this.configFilePath);
+            return file.Exists ? file.LastWriteTimeUtc.Ticks + "/" + file.Length : null;
         }
 
         #endregion
