@@ -24,11 +24,11 @@ namespace Tests.Dashboard
         {
             var bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
             var repo = bin;
-            while (!Directory.Exists(Path.Combine(repo, "002_Photon")))
+            while (!Directory.Exists(Path.Combine(repo, "PhotonDashboard")))
             {
                 repo = Path.GetDirectoryName(repo);
             }
-            var output = Path.Combine(repo, "002_Photon", "bin", Path.GetFileName(Path.GetDirectoryName(bin)), "net48");
+            var output = Path.Combine(repo, "PhotonDashboard", "bin", Path.GetFileName(Path.GetDirectoryName(bin)), "net48");
             Directory.CreateDirectory(Dir);
             Process.Start("cp", $"-a \"{output}/.\" \"{Dir}\"").WaitForExit();
             if (Directory.Exists(Path.Combine(Dir, "log")))
