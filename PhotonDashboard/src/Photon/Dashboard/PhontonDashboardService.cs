@@ -213,12 +213,12 @@ namespace Photon.Dashboard
                 }
 
                 // process file or dynamic content
-                string contentType = Path.GetExtension(localPath);
-                if (string.IsNullOrEmpty(contentType))
+                string extension = Path.GetExtension(localPath);
+                if (string.IsNullOrEmpty(extension))
                 {
-                    contentType = string.Empty;
+                    extension = string.Empty;
                 }
-                switch (contentType.ToLower())
+                switch (extension.ToLower())
                 {
                     case ".html":
                     case ".htm":
@@ -292,7 +292,7 @@ namespace Photon.Dashboard
                 {
                     try
                     {
-                        template = velocity.GetTemplate(@localPath);
+                        template = velocity.GetTemplate(localPath);
                     }
                     catch (Exception)
                     {
@@ -439,14 +439,14 @@ namespace Photon.Dashboard
             return allImageNames.ToArray();
         }
 
-        private static string[] GetSubfolders(string senderImagesPath)
+        private static string[] GetSubfolders(string path)
         {
-            if (!Directory.Exists(senderImagesPath))
+            if (!Directory.Exists(path))
             {
                 return new string[0];
             }
 
-            var directories = Directory.GetDirectories(senderImagesPath);
+            var directories = Directory.GetDirectories(path);
             for (int i = 0; i < directories.Length; i++)
             {
                 directories[i] = new DirectoryInfo(directories[i]).Name;

@@ -62,9 +62,9 @@ namespace Photon.Dashboard
                 string webIp = ConfigurationManager.AppSettings.Get("WebIp");
                 if (!string.IsNullOrEmpty(webIp))
                 {
-                    if (IPAddress.TryParse(webIp, out IPAddress webIp2))
+                    if (IPAddress.TryParse(webIp, out IPAddress parsedIp))
                     {
-                        ip = webIp2;
+                        ip = parsedIp;
                     }
                     else
                     {
@@ -77,9 +77,9 @@ namespace Photon.Dashboard
                 string webPort = ConfigurationManager.AppSettings.Get("WebPort");
                 if (!string.IsNullOrEmpty(webPort))
                 {
-                    if (Int32.TryParse(webPort, out int webPort2))
+                    if (Int32.TryParse(webPort, out int parsedPort))
                     {
-                        port = webPort2;
+                        port = parsedPort;
                     }
                     else
                     {

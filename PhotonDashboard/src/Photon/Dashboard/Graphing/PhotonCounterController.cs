@@ -136,21 +136,21 @@ namespace Photon.Dashboard.Graphing
                 return "<AppId not specified>";
             }
 
-            string[] test = path.Split('/');
-            if (test.Length < 2)
+            string[] pathParts = path.Split('/');
+            if (pathParts.Length < 2)
             {
                 return "AppId or template not specified";
             }
 
             // split into app and template
-            var counterName = test[test.Length - 1];
-            appId = test[test.Length - 2];
+            var counterName = pathParts[pathParts.Length - 1];
+            appId = pathParts[pathParts.Length - 2];
 
             // combine rrd files root path, sndr and app and make sure it exists
             applicationPath = this.rrdFilePath;
-            for (int i = 0; i < test.Length - 1; i++)
+            for (int i = 0; i < pathParts.Length - 1; i++)
             {
-                applicationPath = Path.Combine(applicationPath, test[i]);
+                applicationPath = Path.Combine(applicationPath, pathParts[i]);
             }
 
             if (!Directory.Exists(applicationPath))

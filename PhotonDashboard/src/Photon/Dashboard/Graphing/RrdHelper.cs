@@ -78,12 +78,12 @@ namespace Photon.Dashboard.Graphing
         /// <param name="error">When false is returned, this error message tries to inform what went wrong.</param>
         /// <param name="workingDirectory">The working directory for RRDTool.</param>
         /// <returns>True if RRDTool reported no error; otherwise false.</returns>
-        public static bool RunRrdCommandBinary2(string rrdToolPath, string arguments, out byte[] data, out string error,
+        public static bool RunRrdCommandBinary(string rrdToolPath, string arguments, out byte[] data, out string error,
             string workingDirectory = null)
         {
             try
             {
-                using (var process = RrdHelper.CreateRrdProcess(rrdToolPath, arguments, workingDirectory))
+                using (var process = CreateRrdProcess(rrdToolPath, arguments, workingDirectory))
                 {
                     var errorReader = process.StandardError.ReadToEndAsync();
                     MemoryStream memoryStream = new MemoryStream();
@@ -91,7 +91,7 @@ namespace Photon.Dashboard.Graphing
                     int bytesread;
                     do
                     {
-                        bytesread = process.StandardOutput.BaseStream.Read(buffer, 0, 256);
+                        bytesread = process.StandardOutput.BaseStream.Read(buffer, 0, buffer.Length);
                         memoryStream.Write(buffer, 0, bytesread);
                     } while (bytesread > 0);
 
