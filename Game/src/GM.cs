@@ -445,8 +445,8 @@ public class GM : MonoBehaviour
         if (internetFailCount == 0)
         {
             float pingWaitTimer = 8f;
-            bool PhotonConnecting = PhotonNetwork.ConnectToBestCloudServer(networkVersion);
-            if (PhotonConnecting == false)
+            bool photonConnecting = PhotonNetwork.ConnectToBestCloudServer(networkVersion);
+            if (photonConnecting == false)
             {
                 PhotonNetwork.networkingPeer.AvailableRegions = new List<Region>();
                 NM.inst.OnFailedToConnectToPhoton(DisconnectCause.SecurityExceptionOnConnect);
@@ -510,13 +510,11 @@ public class GM : MonoBehaviour
 
     public void ClearLogoItemsNow()
     {
-        bool jk = false;
         for (int i = 0; i < toRemoveAtMenu.Length; i++)
         {
             if (toRemoveAtMenu[i] != null)
             {
                 Destroy(toRemoveAtMenu[i]);
-                jk = true;
             }
         }
     }
@@ -912,7 +910,7 @@ public class GM : MonoBehaviour
         // Health is shown and scaled against a fixed 1,000,000 maximum, so 250000 health sets the
         // slider to 0.25.
         loadingDragonHealth.text = string.Format("[999999]{0}[ffffff]/[999999]1000000", UserManager.master.dragon.health);
-        loadingDragonHealthSlider.value = (float)UserManager.master.dragon.health / (float)1000000;
+        loadingDragonHealthSlider.value = UserManager.master.dragon.health / 1000000f;
 
         loadingDragonScrolls.text = UserManager.master.s.dragonTickets.ToString();
         loadingDragonRank.text = UserManager.master.dragon.rank > 0 ? string.Format("[999999]#[ffffff]{0}", UserManager.master.dragon.rank) : "[999999]N/A";

@@ -9,7 +9,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The game's jobs, run on the scene GameHost builds, with frames run by the engine stand-in.
+// What the game does, run on the scene GameHost builds, with frames run by the engine stand-in.
 public class GameTests
 {
     static string data;
